@@ -4,6 +4,9 @@ namespace dalnoRio.Model
 {
     public partial class Course: PropertyChangedBase
     {
+        private string m_name;
+        private int m_id;
+
         /// <summary>
         /// Setting a value always raises a change notification, even when it is unchanged, so bound
         /// views refresh on every assignment.

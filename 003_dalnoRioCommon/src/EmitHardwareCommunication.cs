@@ -9,6 +9,12 @@ namespace dalnoRio.Common
 {
     public static partial class EmitHardwareCommunication
     {
+        /// <summary>
+        /// A frame is SOB (STX), its text, one check byte and EOB (ETX).
+        /// </summary>
+        public const byte SOB = 0x02;
+        public const byte EOB = 0x03;
+
         internal static void ForceStatusMessage(Stream stream)
         {
             string str = "/ST" + "\r" + "\n";

@@ -21,10 +21,13 @@ namespace dalnoRio.DB.Dapper
         public TimingDb(IDbConnection conn)
         {
             m_connection = conn;
+        }
 
-            // The mapper is a static on Dapper.Contrib, so every TimingDb instance overwrites it
-            // for the whole process; names are lower-cased before matching, so both Event classes
-            // resolve here.
+        static TimingDb()
+        {
+            // The mapper is a static on Dapper.Contrib, set once before any static or instance
+            // member runs, so even a brand-new master database's first insert finds its table;
+            // names are lower-cased before matching, so both Event classes resolve here.
             SqlMapperExtensions.TableNameMapper = (type) =>
             {
                 switch (type.Name.ToLower())
@@ -66,9 +69,9 @@ namespace dalnoRio.DB.Dapper
             // The connection opened here is not disposed by this method.
             var eventConn = GetEventConnection(e);
 
-            var ev = eventConn.Get<Event>(eventId);
+            var ev = eventConn.Get<Model.Event>(eventId);
 
-            return ev;
+            return new Event {EventId = ev.EventId, EventDate = ev.EventDate, EventName = ev.EventName, Organizer = ev.Organizer};
         }
 
         public bool SaveEvent(Event updatedEvent)
@@ -85,15 +88,15 @@ namespace dalnoRio.DB.Dapper
 
             var eventConn = GetEventConnection(e);
 
-            // The per-event file receives the MasterEvent object, whose storage columns do not
-            // exist in a non-master events table.
-            return eventConn.Update(e);
+            // The per-event file's events table has no storage columns, so its row is updated
+            // with the plain event columns.
+            return eventConn.Update(new Model.Event {EventDate = e.EventDate, EventId = e.EventId, EventName = e.EventName, Organizer = e.Organizer});
         }
 
         public bool SaveCourse(int eventId, Course updatedCourse)
         {
 
-            // Only the id and name are copied; the Id key property is left at zero.
+            // Only the id and name are copied; CourseId is the key of the courses table.
             var c = new Model.Course
             {
                 CourseId= updatedCourse.Id,
@@ -103,7 +106,8 @@ namespace dalnoRio.DB.Dapper
             var e = m_connection.Get<MasterEvent>(eventId);
             var eventConn = GetEventConnection(e);
 
-            return eventConn.Update(c);
+            // A course not yet in the event's file is inserted there.
+            return eventConn.Update(c) || eventConn.Insert(c) > 0;
         }
 
         public int CreateEvent(string eventName, DateTime eventDate, string organizer)
@@ -131,6 +135,7 @@ namespace dalnoRio.DB.Dapper
             // Event files always sit under the common application data folder, whatever provider
             // the master database uses.
             var dbFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "dalnoRio");
+            Directory.CreateDirectory(dbFolder);
 
             conn.ConnectionString = "Data Source=" + Path.Combine(dbFolder, e.EventStorageConnectionString);
             conn.Open();

@@ -6,10 +6,9 @@ namespace dalnoRio.DB.Dapper.Model
     internal class Course
     {
         /// <summary>
-        /// Key marks Id as database-generated for Dapper.Contrib, separate from CourseId.
+        /// ExplicitKey means CourseId, the courses table's key, is written as given.
         /// </summary>
-        [Key]
-        public int Id { get; set; }
+        [ExplicitKey]
         public int CourseId { get; set; }
         public string Name { get; set; }
     }
