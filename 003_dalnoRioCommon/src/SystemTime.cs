@@ -31,7 +31,7 @@ namespace dalnoRio.Common
 
                     try
                     {
-                        WebRequest req = WebRequest.Create("https://www.nist.time.gov/actualtime.cgi?lzbc=siqm9b");
+                        WebRequest req = WebRequest.Create(Environment.GetEnvironmentVariable("ATOMIC_TIME_SERVER") ?? "https://www.nist.time.gov/actualtime.cgi?lzbc=siqm9b");
                         var timeoutTask = Task.Delay(2000);
                         var responseTask = req.GetResponseAsync();
 
