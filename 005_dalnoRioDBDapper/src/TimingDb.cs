@@ -128,13 +128,21 @@ namespace dalnoRio.DB.Dapper
             return e.EventId;
         }
 
+        /// <summary>
+        /// The folder of the event files under the common application data folder.
+        /// </summary>
+        public static string DataFolder
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "dalnoRio"); }
+        }
+
         static DbConnection GetEventConnection(MasterEvent e)
         {
             var factory = DbProviderFactories.GetFactory("System.Data.SQLite");
             var conn = factory.CreateConnection();
             // Event files always sit under the common application data folder, whatever provider
             // the master database uses.
-            var dbFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "dalnoRio");
+            var dbFolder = DataFolder;
             Directory.CreateDirectory(dbFolder);
 
             conn.ConnectionString = "Data Source=" + Path.Combine(dbFolder, e.EventStorageConnectionString);

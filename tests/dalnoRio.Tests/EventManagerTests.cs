@@ -16,7 +16,7 @@ namespace dalnoRio.Tests
     // GetEventsDbConnection and handed to EventManager; event files land in TimingDb's data folder.
     public class EventManagerTests : IDisposable
     {
-        static readonly string DataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "dalnoRio");
+        static readonly string DataFolder = TimingDb.DataFolder;
         readonly string m_folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
         readonly ITimingDb m_db;
 

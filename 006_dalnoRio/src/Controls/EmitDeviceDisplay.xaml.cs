@@ -9,6 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -67,48 +68,47 @@ public partial class EmitDeviceDisplay : UserControl {
             MessageNo.Content = m_device.MessageNo;
             // Port, firmware and image are set only inside this block. It runs when the name text
             // differs, as on the first call or after the device code changes, or when a device
-            // that is not FDUNIT still has no image.
-            if ((string)Name.Content != defManText || (Image.Source == null && m_device.HardwareType != EmitDeviceType.EMIT_TYPE_FDUNIT))
+            // of a known type still has no image.
+            if ((string)Name.Content != defManText || (Image.Source == null && m_device.HardwareType != EmitDeviceType.UNKNOWN))
             {
                 ComPort.Content = m_device.SerialPort.PortName;
                 Name.Content = m_device.HardwareType + "-" + m_device.SerialNumber + " (" + m_device.Code + ")";                    
                 Firmware.Content = m_device.Firmware;
                 switch(m_device.HardwareType)
                 {
-                    case EmitDeviceType.EMIT_TYPE_ECBUG:
-                        Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,/images/ecb.png", UriKind.Absolute));
+                    case EmitDeviceType.ECB:
+                        Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/images/ecb.png", UriKind.Absolute));
                         Image.Visibility = Visibility.Visible;
                         break;
-                    case EmitDeviceType.EMIT_TYPE_ECUNIT:
-                        Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,/images/ecu.png", UriKind.Absolute));
+                    case EmitDeviceType.ECU:
+                        Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/images/ecu.png", UriKind.Absolute));
                         Image.Visibility = Visibility.Visible;
                         break;
-                    case EmitDeviceType.EMIT_TYPE_ELINK:
-                        Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,images/elink.png", UriKind.Absolute));
+                    case EmitDeviceType.eLink:
+                        Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/images/elink.png", UriKind.Absolute));
                         Image.Visibility = Visibility.Visible;
                         break;                        
-                    case EmitDeviceType.EMIT_TYPE_ESCAN:
-                        Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,images/escan.png", UriKind.Absolute));
+                    case EmitDeviceType.eScan:
+                        Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/images/escan.png", UriKind.Absolute));
                         Image.Visibility = Visibility.Visible;
                         break;                        
-                    case EmitDeviceType.EMIT_TYPE_ESD:
-                        Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,images/esd.png", UriKind.Absolute));
+                    case EmitDeviceType.ESD:
+                        Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/images/esd.png", UriKind.Absolute));
                         Image.Visibility = Visibility.Visible;
                         break;
-                    case EmitDeviceType.EMIT_TYPE_ETIMER:
-                        Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,images/ets.png", UriKind.Absolute));
+                    case EmitDeviceType.ETS:
+                        Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/images/ets.png", UriKind.Absolute));
                         Image.Visibility = Visibility.Visible;
                         break;
-                    case EmitDeviceType.EMIT_TYPE_FDUNIT:
+                    case EmitDeviceType.UNKNOWN:
                         Image.Visibility = Visibility.Collapsed;
                         break;
                 }
             }
 
-            // Only a system clock ahead of the device by more than a second counts. System
-            // 12:00:02.5 against device 12:00:01 gives 1.5 s and is flagged. A device clock that
-            // runs ahead gives a negative difference and is not flagged.
-            bool isUnsynchronized = ((SystemTime.CurrentTime - m_device.CurrentDeviceTime).TotalSeconds > 1.0);
+            // A difference of more than a second either way counts. System 12:00:02.5 against
+            // device 12:00:01 gives 1.5 s and is flagged, and so is a device clock 1.5 s ahead.
+            bool isUnsynchronized = (Math.Abs((SystemTime.CurrentTime - m_device.CurrentDeviceTime).TotalSeconds) > 1.0);
 
             Time.Content = m_device.CurrentDeviceTime.ToString("HH:mm:ss") + (isUnsynchronized ? " (!)" : "") +
                             " [" + m_device.TimeDiff.ToDiffTimeString() + "]";
@@ -118,7 +118,7 @@ public partial class EmitDeviceDisplay : UserControl {
             BatteryBorder.Visibility = m_device.HaveUnitHelthData ? Visibility.Visible : Visibility.Collapsed;
 
             SetCodeButton.Visibility = m_device.CanSetCode ? Visibility.Visible : Visibility.Collapsed;
-            ShowStartlistButton.Visibility = m_device.HardwareType == EmitDeviceType.EMIT_TYPE_ESD ? Visibility.Visible : Visibility.Collapsed;
+            ShowStartlistButton.Visibility = m_device.HardwareType == EmitDeviceType.ESD ? Visibility.Visible : Visibility.Collapsed;
             // Rewrites the label and colour only when the percentage text changes. The bands work
             // out as: 25 is red, 30 and 50 are yellow, 70 and 85 are green-yellow, and 90 or above
             // is green.
@@ -169,6 +169,7 @@ public partial class EmitDeviceDisplay : UserControl {
         private void ShowStartlist(object sender, RoutedEventArgs e)
         {
             List<string[]> list = m_device.GetStartlist();
+            MessageBox.Show(string.Join(Environment.NewLine, list.Select(x => string.Join(" ", x))));
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

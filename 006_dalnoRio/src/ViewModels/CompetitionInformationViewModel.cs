@@ -10,6 +10,7 @@ using dalnoRio.DB;
 using dalnoRio.Model;
 using System;
 using System.Windows;
+using EventManager = dalnoRio.DB.EventManager;
 
 namespace dalnoRio.ViewModels
 {

@@ -36,6 +36,7 @@ namespace dalnoRio.ViewModels
                 m_event = value;
                 m_courseforEdit.EventId = m_event.EventId;
                 NotifyOfPropertyChange(() => Event);
+                NotifyOfPropertyChange(() => Courses);
             }
         }
 
