@@ -60,8 +60,9 @@ namespace dalnoRio.Hardware.Win
             try
             {
                 var ports = portNames();
-                var gone = AttachedEmitDevices.Where(x => !ports.Contains(x.SerialPort.PortName)).ToList();
-                var fresh = ports.Where(x => AttachedEmitDevices.All(d => d.SerialPort.PortName != x)).ToList();
+                var attached = AttachedEmitDevices.ToList();
+                var gone = attached.Where(x => !ports.Contains(x.SerialPort.PortName)).ToList();
+                var fresh = ports.Where(x => attached.All(d => d.SerialPort.PortName != x)).ToList();
                 lock (m_devices) m_devices.RemoveAll(gone.Contains);
                 gone.ForEach(x => x.Dispose());
 
