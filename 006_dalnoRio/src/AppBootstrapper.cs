@@ -10,7 +10,6 @@ using System.Configuration;
 using System.IO;
 using System.Windows;
 using Caliburn.Micro;
-using dalnoRio.DB;
 using dalnoRio.DB.Dapper;
 using dalnoRio.ViewModel;
 using dalnoRio.ViewModels;

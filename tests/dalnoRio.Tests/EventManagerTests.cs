@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.IO;
@@ -16,7 +15,6 @@ namespace dalnoRio.Tests
     // GetEventsDbConnection and handed to EventManager; event files land in TimingDb's data folder.
     public class EventManagerTests : IDisposable
     {
-        static readonly string DataFolder = TimingDb.DataFolder;
         readonly string m_folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
         readonly ITimingDb m_db;
 
@@ -35,11 +33,11 @@ namespace dalnoRio.Tests
         public void Dispose()
         {
             foreach (var file in Master().Query<string>("select EventStorageConnectionString from events"))
-                File.Delete(Path.Combine(DataFolder, file));
+                File.Delete(Path.Combine(TimingDb.DataFolder, file));
             m_db.Dispose();
             Directory.Delete(m_folder, true);
-            if (!Directory.EnumerateFileSystemEntries(DataFolder).Any())
-                Directory.Delete(DataFolder);
+            if (!Directory.EnumerateFileSystemEntries(TimingDb.DataFolder).Any())
+                Directory.Delete(TimingDb.DataFolder);
         }
 
         SQLiteConnection Master()
@@ -50,7 +48,7 @@ namespace dalnoRio.Tests
         SQLiteConnection EventFile(int eventId)
         {
             var file = Master().QuerySingle<string>("select EventStorageConnectionString from events where EventId = @eventId", new { eventId });
-            return new SQLiteConnection("Data Source=" + Path.Combine(DataFolder, file));
+            return new SQLiteConnection("Data Source=" + Path.Combine(TimingDb.DataFolder, file));
         }
 
         [Fact]

@@ -13,7 +13,6 @@ using System.Windows.Threading;
 using Caliburn.Micro;
 using Microsoft.Win32;
 using dalnoRio.Common;
-using dalnoRio.DB;
 using dalnoRio.Dialogs;
 using dalnoRio.Export;
 using dalnoRio.Model;
