@@ -48,17 +48,17 @@ public class EmitDevice : IDisposable
         AutoResetEvent m_readingStartlistDone = new AutoResetEvent(false);
 
         /// <summary>
-        /// Blocks up to 30 seconds and then returns whatever lines arrived, even if the list is
-        /// incomplete.
+        /// Blocks up to 30 seconds and then returns a copy of whatever lines arrived, even if the
+        /// list is incomplete; lines arriving later or a next request leave that copy as it is.
         /// </summary>
         public List<string[]> GetStartlist()
         {
             if (m_hardwareType != EmitDeviceType.ESD) throw new NotSupportedException("Startlist can only be retreived from ESD-devices");
-            m_startListReceivedBuffer.Clear();
+            lock (m_startListReceivedBuffer) m_startListReceivedBuffer.Clear();
             m_readingStartlistDone.Reset();
             EmitHardwareCommunication.GetStartlist(m_port.BaseStream);
             m_readingStartlistDone.WaitOne(30000);
-            return m_startListReceivedBuffer;
+            lock (m_startListReceivedBuffer) return m_startListReceivedBuffer.ToList();
         }
         public void ClearBackup()
         {
@@ -240,7 +240,7 @@ public class EmitDevice : IDisposable
                         else if (text.IndexOf(';') > -1)
                         {
                             string[] startlistLine = text.Split(';');
-                            m_startListReceivedBuffer.Add(startlistLine);
+                            lock (m_startListReceivedBuffer) m_startListReceivedBuffer.Add(startlistLine);
                         }
 
                         Debug.WriteLine(text);

@@ -40,31 +40,45 @@ namespace dalnoRio.Common
                         Task first = await Task.WhenAny(responseTask, timeoutTask);
                         if (first != responseTask)
                         { //req takes longer than 2 seconds
+                            // A response that still arrives is released unread.
+                            responseTask.ContinueWith(t => t.Result.Dispose(), TaskContinuationOptions.OnlyOnRanToCompletion);
                             throw new System.TimeoutException("Timedout waiting for atomic time..");
                         }
 
                         var response = responseTask.Result;
-                        // The stopwatch restarts as the response arrives, so CurrentTime counts
-                        // from when the server time was taken.
-                        refStopWatch.Reset();
-                        refStopWatch.Start();
-                        var stream = response.GetResponseStream();
-                        string html = new System.IO.StreamReader(stream).ReadToEnd();
+                        // The time spent from the response's arrival is added to the server time
+                        // below, so CurrentTime counts from when the server time was taken.
+                        var arrived = refStopWatch.ElapsedMilliseconds;
+                        string html;
+                        using (response)
+                        using (var reader = new System.IO.StreamReader(response.GetResponseStream()))
+                            html = reader.ReadToEnd();
                         string timeStr = Regex.Match(html, @"(?<=\btime="")[^""]*").Value;
                         // The value is divided by 1000 and then added as milliseconds, so
                         // 1500000000000000 becomes 1500000000000 ms after 1970.
                         double timestamp = Convert.ToInt64(timeStr) / 1000.0;
                         DateTime time = new DateTime(1970, 1, 1);
                         time = time.AddMilliseconds(timestamp);
-                        refTime = time.ToLocalTime();
+                        // The stopwatch restarts with the new reference time, under the lock that
+                        // CurrentTime reads with, so it never counts from the old one.
+                        lock (refStopWatch)
+                        {
+                            time = time.AddMilliseconds(refStopWatch.ElapsedMilliseconds - arrived);
+                            refStopWatch.Reset();
+                            refStopWatch.Start();
+                            refTime = time.ToLocalTime();
+                        }
                         TimeRef = TimeRefType.AtomTime;
                     }
                     catch (Exception ex)
                     {
                         //we got no time :( Lets use the pc clock..
-                        refStopWatch.Reset();
-                        refStopWatch.Start();
-                        refTime = DateTime.Now;
+                        lock (refStopWatch)
+                        {
+                            refStopWatch.Reset();
+                            refStopWatch.Start();
+                            refTime = DateTime.Now;
+                        }
                         TimeRef = TimeRefType.Local;
                     }
 
@@ -83,7 +97,7 @@ namespace dalnoRio.Common
         /// </summary>
         public static DateTime CurrentTime
         {
-            get { return refTime.AddMilliseconds(refStopWatch.ElapsedMilliseconds); }
+            get { lock (refStopWatch) return refTime.AddMilliseconds(refStopWatch.ElapsedMilliseconds); }
         }
     }
 }

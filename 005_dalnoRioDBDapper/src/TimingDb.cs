@@ -66,12 +66,13 @@ namespace dalnoRio.DB.Dapper
             // then read from that file under the same id.
             var e = m_connection.Get<MasterEvent>(eventId);
 
-            // The connection opened here is not disposed by this method.
-            var eventConn = GetEventConnection(e);
+            // The connection opened here is disposed once the event is read.
+            using (var eventConn = GetEventConnection(e))
+            {
+                var ev = eventConn.Get<Model.Event>(eventId);
 
-            var ev = eventConn.Get<Model.Event>(eventId);
-
-            return new Event {EventId = ev.EventId, EventDate = ev.EventDate, EventName = ev.EventName, Organizer = ev.Organizer};
+                return new Event {EventId = ev.EventId, EventDate = ev.EventDate, EventName = ev.EventName, Organizer = ev.Organizer};
+            }
         }
 
         public bool SaveEvent(Event updatedEvent)
@@ -86,11 +87,12 @@ namespace dalnoRio.DB.Dapper
 
             m_connection.Update(e);
 
-            var eventConn = GetEventConnection(e);
-
-            // The per-event file's events table has no storage columns, so its row is updated
-            // with the plain event columns.
-            return eventConn.Update(new Model.Event {EventDate = e.EventDate, EventId = e.EventId, EventName = e.EventName, Organizer = e.Organizer});
+            using (var eventConn = GetEventConnection(e))
+            {
+                // The per-event file's events table has no storage columns, so its row is updated
+                // with the plain event columns.
+                return eventConn.Update(new Model.Event {EventDate = e.EventDate, EventId = e.EventId, EventName = e.EventName, Organizer = e.Organizer});
+            }
         }
 
         public bool SaveCourse(int eventId, Course updatedCourse)
@@ -104,10 +106,11 @@ namespace dalnoRio.DB.Dapper
             };
 
             var e = m_connection.Get<MasterEvent>(eventId);
-            var eventConn = GetEventConnection(e);
-
-            // A course not yet in the event's file is inserted there.
-            return eventConn.Update(c) || eventConn.Insert(c) > 0;
+            using (var eventConn = GetEventConnection(e))
+            {
+                // A course not yet in the event's file is inserted there.
+                return eventConn.Update(c) || eventConn.Insert(c) > 0;
+            }
         }
 
         public int CreateEvent(string eventName, DateTime eventDate, string organizer)
@@ -119,11 +122,13 @@ namespace dalnoRio.DB.Dapper
             // reuses.
             m_connection.Insert(e);
 
-            var eventConn = GetEventConnection(e);
-            CreateDatabase(eventConn, false);
-            // The per-event table has no autoincrement, so the id is written explicitly to keep
-            // both databases aligned.
-            eventConn.Insert(new Model.Event {EventDate = e.EventDate, EventId = e.EventId, EventName = e.EventName, Organizer = e.Organizer});
+            using (var eventConn = GetEventConnection(e))
+            {
+                CreateDatabase(eventConn, false);
+                // The per-event table has no autoincrement, so the id is written explicitly to keep
+                // both databases aligned.
+                eventConn.Insert(new Model.Event {EventDate = e.EventDate, EventId = e.EventId, EventName = e.EventName, Organizer = e.Organizer});
+            }
 
             return e.EventId;
         }

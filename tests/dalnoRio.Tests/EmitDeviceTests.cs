@@ -69,6 +69,15 @@ namespace dalnoRio.Tests
 
             Assert.True(list.Wait(5000));
             Assert.Equal(new[] { "1,Anna,OK Linne", "2,Bo,IFK" }, list.Result.Select(x => string.Join(",", x)));
+
+            // A line arriving late, or the next request, leaves the list already returned as it was.
+            port.Receive(FakePort.Frame("3;Cai;OK Linne"));
+            var next = Task.Run(() => device.GetStartlist());
+            SpinWait.SpinUntil(() => port.Written.EndsWith("/SHOWLIST\r\n/SHOWLIST\r\n"), 5000);
+            port.Receive(Status("ESD-4004-1-v1.1", 0, TimeSpan.Zero));
+            Assert.True(next.Wait(5000));
+            Assert.Equal(2, list.Result.Count);
+            Assert.Empty(next.Result);
         }
 
         [Fact]

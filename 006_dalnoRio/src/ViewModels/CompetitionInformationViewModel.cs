@@ -138,6 +138,7 @@ namespace dalnoRio.ViewModels
                 NotifyOfPropertyChange(() => EventDate);
                 NotifyOfPropertyChange(() => Organizer);
                 NotifyOfPropertyChange(() => CanSave);
+                NotifyOfPropertyChange(() => CanRevert);
             }
         }
         #endregion

@@ -1,7 +1,7 @@
 /*
  * Holds the current event's course list and the selected course, and feeds the selection to a
- * shared EditCourseViewModel. Setting Event passes the event's id to the editor. AddCourse creates
- * a course and selects it, which in turn hands it to the editor.
+ * shared EditCourseViewModel. Setting Event passes the event's id to the editor and clears the
+ * selection. AddCourse creates a course and selects it, which in turn hands it to the editor.
  */
 using Caliburn.Micro;
 using dalnoRio.DB;
@@ -35,6 +35,8 @@ namespace dalnoRio.ViewModels
                 // The value must not be null, because its EventId is read at once.
                 m_event = value;
                 m_courseforEdit.EventId = m_event.EventId;
+                // A course selected in the previous event is no longer selected or edited.
+                SelectedCourse = null;
                 NotifyOfPropertyChange(() => Event);
                 NotifyOfPropertyChange(() => Courses);
             }

@@ -2,8 +2,8 @@
  * Keeps an editable copy of one course's name and id apart from the Course object, so edits reach
  * the object only when Save copies them onto it. Save then passes the object with EventId to
  * EventManager.SaveCourse. Assigning Course loads the copy and clears the dirty flag. Editing
- * CourseName or Id sets the flag, which enables both CanSave and CanRevert, and Revert reloads the
- * copy from the object.
+ * CourseName or Id sets the flag, which enables both CanSave and CanRevert while a course is
+ * loaded, and Revert reloads the copy from the object.
  */
 using Caliburn.Micro;
 using dalnoRio.DB;
@@ -43,11 +43,10 @@ namespace dalnoRio.ViewModels
             set
             {
                 m_course = value;
-                // The value must not be null, because its name and id are read at once. Loading
-                // resets the dirty flag, so a freshly assigned course starts with Save and Revert
-                // disabled.
-                m_courseName = m_course.Name;
-                m_id = m_course.Id;
+                // Null empties the editor, as when another event is opened. Loading resets the
+                // dirty flag, so a freshly assigned course starts with Save and Revert disabled.
+                m_courseName = m_course?.Name;
+                m_id = m_course?.Id ?? 0;
                 m_isDirty = false;
                 NotifyOfPropertyChange(() => Course);
                 NotifyOfPropertyChange(() => Id);
@@ -59,8 +58,8 @@ namespace dalnoRio.ViewModels
         }
         #region Command
 
-        public bool CanSave { get { return m_isDirty; } }
-        public bool CanRevert { get { return m_isDirty; } }
+        public bool CanSave { get { return m_isDirty && m_course != null; } }
+        public bool CanRevert { get { return m_isDirty && m_course != null; } }
 
         /// <summary>
         /// Copies the edited fields onto the course and clears the flag before handing the course
