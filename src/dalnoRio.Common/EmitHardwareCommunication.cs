@@ -18,18 +18,12 @@ namespace dalnoRio.Common
         internal static void ForceStatusMessage(Stream stream)
         {
             string str = "/ST" + "\r" + "\n";
-            var sendbytelist = new List<byte>();
-            sendbytelist.AddRange(Encoding.UTF8.GetBytes(str));
-            var sendData = sendbytelist.ToArray();
-            SendData(stream, sendData);
+            SendData(stream, Encoding.UTF8.GetBytes(str));
         }
         internal static void SetCode(Stream stream, int code)
         {
             string str = "/CD" + code + "\r" + "\n";
-            var sendbytelist = new List<byte>();
-            sendbytelist.AddRange(Encoding.UTF8.GetBytes(str));
-            var sendData = sendbytelist.ToArray();
-            SendData(stream, sendData);
+            SendData(stream, Encoding.UTF8.GetBytes(str));
  
         }
 
@@ -37,18 +31,12 @@ namespace dalnoRio.Common
         internal static void GetStartlist(Stream stream)
         {
             string str = "/SHOWLIST" + "\r" + "\n";
-            var sendbytelist = new List<byte>();
-            sendbytelist.AddRange(Encoding.UTF8.GetBytes(str));
-            var sendData = sendbytelist.ToArray();
-            SendData(stream, sendData);
+            SendData(stream, Encoding.UTF8.GetBytes(str));
         }
         internal static void ClearBackup(Stream stream)
         {
             string str = "/CL" + "\r" + "\n";
-            var sendbytelist = new List<byte>();
-            sendbytelist.AddRange(Encoding.UTF8.GetBytes(str));
-            var sendData = sendbytelist.ToArray();
-            SendData(stream, sendData);
+            SendData(stream, Encoding.UTF8.GetBytes(str));
         }
 
         internal static void SyncTime(Stream stream, int offsetSeconds = 0, bool setDate = true)
@@ -60,14 +48,12 @@ namespace dalnoRio.Common
             // second begins.
             now = now.AddSeconds(offsetSeconds + 1);
             string str = "/SC" + now.ToString("HH:mm:ss") + "\r" + "\n";
-            var sendbytelist = new List<byte>();
-            sendbytelist.AddRange(Encoding.UTF8.GetBytes(str));
-            var sendData = sendbytelist.ToArray();
+            var sendData = Encoding.UTF8.GetBytes(str);
            
             DateTime nextSecondTime = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
             // Sending starts early by 5 ms per byte, the pacing used in SendData, so the last byte
             // lands near the whole second.
-            nextSecondTime = nextSecondTime.AddMilliseconds(-5 * sendbytelist.Count);
+            nextSecondTime = nextSecondTime.AddMilliseconds(-5 * sendData.Length);
             // Busy-waits on SystemTime, blocking the calling thread for up to about one second.
             while (SystemTime.CurrentTime < nextSecondTime)
             {
@@ -82,10 +68,7 @@ namespace dalnoRio.Common
             {
                 // The date is sent after the time, with no pacing beyond SendData's own.
                 str = "/SD" + now.ToString("dd.MM.yyyy") + "\r" + "\n";
-                sendbytelist = new List<byte>();
-                sendbytelist.AddRange(Encoding.UTF8.GetBytes(str));
-                sendData = sendbytelist.ToArray();
-                SendData(stream, sendData);
+                SendData(stream, Encoding.UTF8.GetBytes(str));
                 
             }
         }
