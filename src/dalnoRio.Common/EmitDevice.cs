@@ -111,8 +111,7 @@ public class EmitDevice : IDisposable
             // return fewer.
             do
             {
-                int localReadCount = m_port.BaseStream.Read(data, read, count - read);
-                read += localReadCount;
+                read += m_port.BaseStream.Read(data, read, count - read);
             } while (read < count);
 
             m_buffer.AddRange(data);

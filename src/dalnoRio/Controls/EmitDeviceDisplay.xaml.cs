@@ -64,12 +64,12 @@ public partial class EmitDeviceDisplay : UserControl {
        
         private void updateInfo() 
         {            
-            string defManText = m_device.HardwareType + "-" + m_device.SerialNumber + " (" + m_device.Code + ")";
+            string nameText = m_device.HardwareType + "-" + m_device.SerialNumber + " (" + m_device.Code + ")";
             MessageNo.Content = m_device.MessageNo;
             // Port, firmware and image are set only inside this block. It runs when the name text
             // differs, as on the first call or after the device code changes, or when a device
             // of a known type still has no image.
-            if ((string)Name.Content != defManText || (Image.Source == null && m_device.HardwareType != EmitDeviceType.UNKNOWN))
+            if ((string)Name.Content != nameText || (Image.Source == null && m_device.HardwareType != EmitDeviceType.UNKNOWN))
             {
                 ComPort.Content = m_device.SerialPort.PortName;
                 Name.Content = m_device.HardwareType + "-" + m_device.SerialNumber + " (" + m_device.Code + ")";                    
@@ -180,8 +180,7 @@ public partial class EmitDeviceDisplay : UserControl {
             // Cancelling or closing the dialog changes nothing.
             if (res.HasValue && res.Value)
             {
-                int code = dlg.SelectedCode;
-                m_device.SetCode(code);
+                m_device.SetCode(dlg.SelectedCode);
             }       
         }
     }

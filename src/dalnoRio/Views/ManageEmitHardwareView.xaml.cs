@@ -61,8 +61,7 @@ namespace dalnoRio.Views
 				grid.Children.Clear();
 				foreach (var device in EmitHardwareService.AttachedEmitDevices)
 				{	
-					EmitDeviceDisplay ctrl = new EmitDeviceDisplay(device);
-					grid.Children.Add(ctrl);
+					grid.Children.Add(new EmitDeviceDisplay(device));
 				}               
 			}));			
 		}
