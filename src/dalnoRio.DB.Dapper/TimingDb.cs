@@ -179,8 +179,8 @@ namespace dalnoRio.DB.Dapper
                 //new db
 
                 //add sample event
-                var time = new TimingDb(conn);
-                time.CreateEvent("Demo event", new DateTime(2017, 12, 31), "Sample Organizer");
+                var timingDb = new TimingDb(conn);
+                timingDb.CreateEvent("Demo event", new DateTime(2017, 12, 31), "Sample Organizer");
 
             }
 
