@@ -172,7 +172,7 @@ public partial class EmitDeviceDisplay : UserControl {
             MessageBox.Show(string.Join(Environment.NewLine, list.Select(x => string.Join(" ", x))));
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void SetCodeButton_Click(object sender, RoutedEventArgs e)
         {
             SetCode dlg = new SetCode();
             var res = dlg.ShowDialog();

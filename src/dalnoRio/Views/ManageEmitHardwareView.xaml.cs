@@ -34,7 +34,7 @@ namespace dalnoRio.Views
 			EmitHardwareService.IsDetectingChanged += EmitHardwareService_IsDetectingChanged;
 
 			updateHardware();			
-			EmitHardwareService.DetectedDevicesChanged += EmitHardwareService_DeviceDetected; 
+			EmitHardwareService.DetectedDevicesChanged += EmitHardwareService_DetectedDevicesChanged; 
 
 			//detect com ports                      
 			AvailableComPorts.ItemsSource = SerialPort.GetPortNames().Select(x => new ComboBoxItem() { Content = x }).ToArray();
@@ -47,7 +47,7 @@ namespace dalnoRio.Views
 			}));
 		}
 
-		void EmitHardwareService_DeviceDetected()
+		void EmitHardwareService_DetectedDevicesChanged()
 		{
 			updateHardware();
 		}
